@@ -19,7 +19,7 @@ namespace ContentEditing.LinqSql
     /// </summary>
     public class LinqSqlContentDataProvider : IContentDataProvider
     {
-        private WebSiteContent webSiteContent;
+        private ContentEditing.Linq.WebSiteContent webSiteContent;
 
         #region IContentDataProvider members
 
@@ -29,7 +29,7 @@ namespace ContentEditing.LinqSql
             {
                 // The context is created once per provider, so repeated calls keep the existing
                 // one.
-                webSiteContent = new WebSiteContent(ConfigurationManager.ConnectionStrings["ContentEditor.WebContentDatabase"].ConnectionString);
+                webSiteContent = new ContentEditing.Linq.WebSiteContent(ConfigurationManager.ConnectionStrings["ContentEditor.WebContentDatabase"].ConnectionString);
             }
         }
 
