@@ -248,7 +248,6 @@ namespace SqlServer
             switch (type)
             {
                 case 0xE7:
-                case 0xEF:
                     int maxLength = BitConverter.ToUInt16(m, pos);
                     pos += 2 + 5;
                     if (maxLength == 0xFFFF)
@@ -264,16 +263,11 @@ namespace SqlServer
                     pos += 4;
                     return length == -1 ? (object)DBNull.Value : Text(m, ref pos, length);
                 case 0x6F:
-                case 0x26:
                     length = m[pos + 1];
                     pos += 2 + length;
                     if (length == 0)
                     {
                         return DBNull.Value;
-                    }
-                    if (type == 0x26)
-                    {
-                        return length == 8 ? BitConverter.ToInt64(m, pos - 8) : length == 4 ? BitConverter.ToInt32(m, pos - 4) : length == 2 ? BitConverter.ToInt16(m, pos - 2) : m[pos - 1];
                     }
                     // Days since 1900 and ticks of 1/300 s, kept as text to the millisecond, so the
                     // same date sent again compares equal to what was stored.

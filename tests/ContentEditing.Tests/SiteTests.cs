@@ -45,11 +45,7 @@ namespace ContentEditing.Tests
         [Fact]
         public void ViewModeShowsStoredHtmlAndEditingIsPerSession()
         {
-            Browser editor = new Browser("?ids=Welcome," + id);
-            editor.Post("Enable editing");
-            editor.Post("Edit");
-            editor.Post("Save", "<b>Stored ü</b>");
-
+            Browser editor = Stored("?ids=Welcome," + id, "<b>Stored ü</b>");
             Browser visitor = new Browser("?ids=Welcome," + id);
             Assert.Contains("<b>Stored ü</b>", visitor.Page);
             Assert.DoesNotContain("value=\"Edit\"", visitor.Page);
@@ -90,10 +86,7 @@ namespace ContentEditing.Tests
         [Fact]
         public void PreviewKeepsPendingChangeUntilSavedOrCancelled()
         {
-            Browser editor = new Browser("?ids=Welcome," + id);
-            editor.Post("Enable editing");
-            editor.Post("Edit");
-            editor.Post("Save", "stored");
+            Browser editor = Stored("?ids=Welcome," + id, "stored");
             editor.Post("Edit");
             editor.Post("Preview", "pending");
             Assert.Equal("pending", editor.Preview("PreviewContentPanelRequiresSave"));
@@ -116,10 +109,7 @@ namespace ContentEditing.Tests
         [Fact]
         public void ContentIdRemapping()
         {
-            Browser editor = new Browser("?ContentEditor_ContentIDMappings=Welcome," + id);
-            editor.Post("Enable editing");
-            editor.Post("Edit");
-            editor.Post("Save", "remapped");
+            Stored("?ContentEditor_ContentIDMappings=Welcome," + id, "remapped");
 
             // PreserveIdRemapping is set on the example's control: the session keeps the mapping.
             Browser visitor = new Browser("?ids=Welcome," + id);
@@ -130,6 +120,18 @@ namespace ContentEditing.Tests
             Browser odd = new Browser("?ids=Welcome," + id + ",Other");
             Assert.Contains("System.ArgumentException", odd.Page);
             Assert.Contains("Odd number of content id mapping values found", odd.Page);
+        }
+
+        /// <summary>
+        /// A session with editing enabled that has stored the given HTML through the editor.
+        /// </summary>
+        private static Browser Stored(string query, string html)
+        {
+            Browser editor = new Browser(query);
+            editor.Post("Enable editing");
+            editor.Post("Edit");
+            editor.Post("Save", html);
+            return editor;
         }
 
         private class Browser

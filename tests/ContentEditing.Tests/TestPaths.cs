@@ -36,7 +36,7 @@ namespace ContentEditing.Tests
         }
 
         /// <summary>
-        /// Under Mono the loaded connection string can be replaced, as a site's Web.config would set it.
+        /// Points the providers at a test's database; under Mono the loaded connection string can be replaced.
         /// </summary>
         public static void UseConnectionString(string connectionString)
         {
