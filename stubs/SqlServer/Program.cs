@@ -43,8 +43,8 @@ namespace SqlServer
         private readonly NetworkStream stream;
         private readonly SqliteConnection db;
         private SqliteTransaction transaction;
-        private MemoryStream reply = new MemoryStream();
-        private BinaryWriter w;
+        private readonly MemoryStream reply = new MemoryStream();
+        private readonly BinaryWriter w;
 
         public Session(TcpClient client, string databaseFile)
         {
@@ -64,14 +64,23 @@ namespace SqlServer
                 byte[] message;
                 while ((message = ReadMessage(out type)) != null)
                 {
-                    switch (type)
+                    // Any failure goes back to the client as an error, never ends the server.
+                    try
                     {
-                        case 0x12: PreLogin(); break;
-                        case 0x10: Login(); break;
-                        case 0x0E: TransactionRequest(message); break;
-                        case 0x03: Rpc(message); break;
-                        case 0x01: Execute(Encoding.Unicode.GetString(message, Skip(message), message.Length - Skip(message)), null, false); break;
-                        default: Done(0xFD, 0x20, 0); break;
+                        switch (type)
+                        {
+                            case 0x12: PreLogin(); break;
+                            case 0x10: Login(); break;
+                            case 0x0E: TransactionRequest(message); break;
+                            case 0x03: Rpc(message); break;
+                            case 0x01: Execute(Encoding.Unicode.GetString(message, Skip(message), message.Length - Skip(message)), null, false); break;
+                            default: Done(0xFD, 0x20, 0); break;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        reply.SetLength(0);
+                        Error(e.Message, type == 0x03);
                     }
                     Send();
                 }
@@ -307,27 +316,19 @@ namespace SqlServer
         {
             sql = Regex.Replace(sql, @"\bSELECT\s+TOP\s*\(\s*(\d+)\s*\)(.*)$", "SELECT$2 LIMIT $1", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             long count;
-            try
+            using (SqliteCommand command = new SqliteCommand(sql, db, transaction))
             {
-                using (SqliteCommand command = new SqliteCommand(sql, db, transaction))
+                if (parameters != null)
                 {
-                    if (parameters != null)
+                    foreach (SqliteParameter parameter in parameters)
                     {
-                        foreach (SqliteParameter parameter in parameters)
-                        {
-                            command.Parameters.Add(parameter);
-                        }
-                    }
-                    using (SqliteDataReader reader = command.ExecuteReader())
-                    {
-                        count = reader.FieldCount > 0 ? WriteRows(reader) : reader.RecordsAffected;
+                        command.Parameters.Add(parameter);
                     }
                 }
-            }
-            catch (Exception e)
-            {
-                Error(e.Message, rpc);
-                return;
+                using (SqliteDataReader reader = command.ExecuteReader())
+                {
+                    count = reader.FieldCount > 0 ? WriteRows(reader) : reader.RecordsAffected;
+                }
             }
             Done(rpc ? (byte)0xFF : (byte)0xFD, 0x10, count);
             if (rpc)
