@@ -339,6 +339,7 @@ namespace ContentEditing
 			else
 			{
 				writer.Write(LoadContent(ContentId));
+				CloseConnection();
 			}
 		}
 		

@@ -2,6 +2,7 @@
 // Only the members OleDbContentDataProvider calls, handing the work on to SQLite through
 // Mono.Data.Sqlite. The connection string's Provider key is dropped and its Data Source names the
 // SQLite file; ? placeholders bind by position, as in OLE DB.
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Mono.Data.Sqlite;
@@ -16,6 +17,9 @@ namespace System.Data.OleDb
     public class OleDbConnection
     {
         internal readonly SqliteConnection Sqlite;
+        // Closing a connection ends its commands too, as in OLE DB: SQLite keeps the file open while
+        // a command still holds a prepared statement.
+        internal readonly List<SqliteCommand> Commands = new List<SqliteCommand>();
 
         public OleDbConnection(string connectionString)
         {
@@ -32,6 +36,8 @@ namespace System.Data.OleDb
 
         public void Close()
         {
+            Commands.ForEach(command => command.Dispose());
+            Commands.Clear();
             Sqlite.Close();
         }
     }
@@ -81,6 +87,7 @@ namespace System.Data.OleDb
         public OleDbCommand(string cmdText, OleDbConnection connection)
         {
             Sqlite = new SqliteCommand(cmdText, connection.Sqlite);
+            connection.Commands.Add(Sqlite);
             Parameters = new OleDbParameterCollection(Sqlite);
         }
 

@@ -44,6 +44,12 @@ namespace ContentEditing.Tests
             Assert.Equal(DateTime.MinValue, modified);
             Assert.Equal(DateTime.MinValue, created);
             provider.CloseConnection();
+
+            // Opening again after a close gives commands a connection again.
+            provider.OpenConnection();
+            provider.InsertContent("home", Html);
+            Assert.Equal(Html, provider.TryLoadContent("home", out modified, out created));
+            provider.CloseConnection();
         }
 
         [Fact]

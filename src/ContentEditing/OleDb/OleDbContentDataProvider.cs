@@ -36,6 +36,7 @@ namespace ContentEditing.OleDb
             if (dbConnection != null)
             {
                 dbConnection.Close();
+                dbConnection = null;
             }
         }
 
@@ -90,11 +91,12 @@ namespace ContentEditing.OleDb
         {
             DateTime now = DateTime.Now;
 
-            string sqlStr = "INSERT INTO content(Id,HtmlContent,DateCreated) VALUES(?,?,?)";
+            string sqlStr = "INSERT INTO content(Id,HtmlContent,DateCreated,DateModified) VALUES(?,?,?,?)";
             OleDbCommand dbCommand = new OleDbCommand(sqlStr, dbConnection);
             dbCommand.Parameters.AddWithValue("@Id", contentId ?? String.Empty);
             dbCommand.Parameters.AddWithValue("@HtmlContent", Base64Encode(htmlContent));
             dbCommand.Parameters.Add("@DateCreated", OleDbType.Date).Value = now;
+            dbCommand.Parameters.Add("@DateModified", OleDbType.Date).Value = now;
             dbCommand.ExecuteNonQuery();
 
             return now;
