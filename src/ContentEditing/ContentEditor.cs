@@ -47,7 +47,7 @@ namespace ContentEditing
         private const string DataProviderTypeSettingName = "ContentEditor.ContentDataProviderType";
         private const string StyleSheetUrlSettingName = "ContentEditor.StyleSheetUrl";
         private const string ContentIdMappingsQueryStringVariableName = "ContentEditor_ContentIDMappings";
-        private const string ContentIdMappingsQueryStringVariableName2 = "ids";
+        private const string ShortContentIdMappingsQueryStringVariableName = "ids";
 		
 		private Panel previewContentPanel;
 		private Panel previewOuterPanel;
@@ -238,9 +238,9 @@ namespace ContentEditing
 
 			if (IsEditingEnabledForCurrentSession())
 			{
-				Label ContentIDLabel = new Label();
-				ContentIDLabel.CssClass = "ContentAttributeLabelValue";
-				ContentIDLabel.Text = ContentId;
+				Label previewContentIdLabel = new Label();
+				previewContentIdLabel.CssClass = "ContentAttributeLabelValue";
+				previewContentIdLabel.Text = ContentId;
 				
 				previewPanelDateCreatedLabel = new Label();
 				previewPanelDateCreatedLabel.CssClass = "ContentAttributeLabelValue";
@@ -263,7 +263,7 @@ namespace ContentEditing
 				previewContentPanel = new Panel();
 				previewContentPanel.CssClass = "PreviewContentPanelNormal";
 				previewOuterPanel.Controls.Add(idLabel);
-				previewOuterPanel.Controls.Add(ContentIDLabel);
+				previewOuterPanel.Controls.Add(previewContentIdLabel);
 				previewOuterPanel.Controls.Add(createdLabel);
 				previewOuterPanel.Controls.Add(previewPanelDateCreatedLabel);
 				previewOuterPanel.Controls.Add(modifiedLabel);
@@ -303,9 +303,9 @@ namespace ContentEditing
 				cancelButton.Text = "Cancel";
 				previewButton.Text = "Preview";
 
-				Label contentIDLabel = new Label();
-				contentIDLabel.Text = ContentId;
-				contentIDLabel.CssClass = "ContentAttributeLabelValue";
+				Label editorContentIdLabel = new Label();
+				editorContentIdLabel.Text = ContentId;
+				editorContentIdLabel.CssClass = "ContentAttributeLabelValue";
 				
                 editorTextPanel = new System.Web.UI.WebControls.Panel();			
 				editorTextBox = new FreeTextBoxControls.FreeTextBox();
@@ -313,7 +313,7 @@ namespace ContentEditing
 				editorTextPanel.CssClass = "EditorTextPanel";
 				editorTextBox.TextChanged += new EventHandler(EditorTextBox_TextChanged);
 				
-				editorTextPanel.Controls.Add(contentIDLabel);
+				editorTextPanel.Controls.Add(editorContentIdLabel);
 				editorTextPanel.Controls.Add(editorTextBox);
 				editorTextPanel.Controls.Add(saveButton);
 				editorTextPanel.Controls.Add(cancelButton);
@@ -388,17 +388,17 @@ namespace ContentEditing
 	
 		private string TryLoadContent(string contentId)
 		{
-			DateTime DateModified;
-			DateTime DateCreated;
+			DateTime dateModified;
+			DateTime dateCreated;
 			
-			string htmlContent =  contentDataProvider.TryLoadContent(contentId, out DateModified, out DateCreated);
+			string htmlContent =  contentDataProvider.TryLoadContent(contentId, out dateModified, out dateCreated);
 			
 			if (htmlContent != null)
 			{
 				if (contentId != PendingChangeContentId())
 				{
-					UpdateDateModifiedLabel(DateModified.ToString());
-					UpdateDateCreatedLabel(DateCreated.ToString());	
+					UpdateDateModifiedLabel(dateModified.ToString());
+					UpdateDateCreatedLabel(dateCreated.ToString());	
 				}
 				return htmlContent;
 				
@@ -552,7 +552,7 @@ namespace ContentEditing
 			
 			foreach (string paramName in queryVariables.AllKeys)
 			{
-				if (paramName == ContentIdMappingsQueryStringVariableName || paramName == ContentIdMappingsQueryStringVariableName2)
+				if (paramName == ContentIdMappingsQueryStringVariableName || paramName == ShortContentIdMappingsQueryStringVariableName)
 				{
 					rawMappingValues = queryVariables[paramName].Split(',');
 					

@@ -48,10 +48,10 @@ namespace ContentEditing.OleDb
             OleDbCommand dbCommand = new OleDbCommand(sqlStr, dbConnection);
             // A null id is sent as an empty string, so the parameter always carries a value.
             dbCommand.Parameters.AddWithValue("@Id", contentId ?? String.Empty);
-            OleDbDataAdapter dbDataAdpter = new OleDbDataAdapter(dbCommand);
+            OleDbDataAdapter dbDataAdapter = new OleDbDataAdapter(dbCommand);
 
             DataSet dataSet = new DataSet();
-            dbDataAdpter.Fill(dataSet);
+            dbDataAdapter.Fill(dataSet);
 
             if (dataSet.Tables[0].Rows.Count != 0)
             {
