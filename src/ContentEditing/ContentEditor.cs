@@ -376,7 +376,7 @@ namespace ContentEditing
 			    {
 				    if (pendingChangeViewStateVar is bool)
 				    {
-					    pendingChange = Convert.ToBoolean(pendingChangeViewStateVar);
+					    pendingChange = (bool) pendingChangeViewStateVar;
 				    }
 			    }
 			}
@@ -571,7 +571,7 @@ namespace ContentEditing
 			{
 				for (int i = 0; i < rawMappingValues.Length; i += 2)
 				{
-					if (System.Convert.ToString(this.ID) == rawMappingValues[i].Trim())
+					if (this.ID == rawMappingValues[i].Trim())
 					{
 						this.ContentId = rawMappingValues[i+1].Trim();
 						if (PreserveIdRemapping)
