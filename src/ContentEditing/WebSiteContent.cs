@@ -106,52 +106,24 @@ namespace ContentEditing
 
 		private static PropertyChangingEventArgs emptyChangingEventArgs = new PropertyChangingEventArgs(String.Empty);
 
-		private System.ComponentModel.PropertyChangingEventHandler propertyChangingHandlers;
+		public event System.ComponentModel.PropertyChangingEventHandler PropertyChanging;
 
-		public event System.ComponentModel.PropertyChangingEventHandler PropertyChanging
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				propertyChangingHandlers += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				propertyChangingHandlers -= value;
-			}
-		}
-
-		private System.ComponentModel.PropertyChangedEventHandler propertyChangedHandlers;
-
-		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged
-		{
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add
-			{
-				propertyChangedHandlers += value;
-			}
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove
-			{
-				propertyChangedHandlers -= value;
-			}
-		}
+		public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 		
 		protected virtual void SendPropertyChanging()
 		{
-			if ((this.propertyChangingHandlers != null))
+			if ((this.PropertyChanging != null))
 			{
-        		this.propertyChangingHandlers(this, Content.emptyChangingEventArgs);
+        		this.PropertyChanging(this, Content.emptyChangingEventArgs);
 			}
 		}
 		
 		protected virtual void SendPropertyChanged(String propertyName)
 		{
 
-			if ((this.propertyChangedHandlers != null))
+			if ((this.PropertyChanged != null))
 			{
-				this.propertyChangedHandlers(this, new global::System.ComponentModel.PropertyChangedEventArgs(propertyName));
+				this.PropertyChanged(this, new global::System.ComponentModel.PropertyChangedEventArgs(propertyName));
 			}
 		}
 	}
