@@ -30,7 +30,10 @@ namespace ContentEditing.Tests
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + file))
             {
                 connection.Open();
-                new SqliteCommand(File.ReadAllText(Path.Combine(Top(), "src/ContentEditing", schema)), connection).ExecuteNonQuery();
+                using (SqliteCommand command = new SqliteCommand(File.ReadAllText(Path.Combine(Top(), "src/ContentEditing", schema)), connection))
+                {
+                    command.ExecuteNonQuery();
+                }
             }
             return file;
         }
